@@ -40,11 +40,14 @@ namespace com.jalnotro.diagnostics
             }
 
             // InitialiseDefaults reads the connectors, so it must run after InitialiseConnectors;
-            // if that step shut the application down, the connectors may still be null here.
+            // it is skipped when that step could not make them and queued the shutdown.
             InitializeComponent();
             InitialiseActions();
             InitialiseConnectors();
-            InitialiseDefaults();
+            if (logConnector != null && startupIniConnector != null)
+            {
+                InitialiseDefaults();
+            }
         }
 
         private void RunPreloadChecks()
@@ -76,7 +79,7 @@ namespace com.jalnotro.diagnostics
             {
                 MessageBox.Show(e.Message);
                 // Exit code 2 marks a failure to find the log preferences or startup ini file;
-                // Shutdown does not stop the constructor from running on.
+                // Shutdown is only queued, so the constructor runs on without the defaults.
                 Application.Current.Shutdown(2);
             }
         }

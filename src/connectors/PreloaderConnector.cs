@@ -158,10 +158,9 @@ namespace com.jalnotro.diagnostics.connectors
             if (this.preloader_stopped)
             {
                 ProcessStartInfo startInfo = new ProcessStartInfo();
-                // The program name is resolved against preload_dir through the working directory,
-                // and it starts with the same "-s" argument used to stop it.
+                // The program name is resolved against preload_dir through the working directory;
+                // it starts without the "-s" argument used to stop it.
                 startInfo.FileName = PRELOADER_EXE_NAME;
-                startInfo.Arguments = "-s";
                 startInfo.WorkingDirectory = preload_dir;
                 System.Diagnostics.Process.Start(startInfo);
             }

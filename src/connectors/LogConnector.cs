@@ -151,11 +151,11 @@ namespace com.jalnotro.diagnostics.connectors
                 // Used only when the size text is not a number.
                 if (isInDebug)
                 {
-                    logSize = DEFAULT_LOG_SIZE;
+                    logSize = DEBUG_LOG_SIZE;
                 }
                 else
                 {
-                    logSize = DEBUG_LOG_SIZE;
+                    logSize = DEFAULT_LOG_SIZE;
                 }
             }
         }

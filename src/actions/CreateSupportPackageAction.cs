@@ -89,19 +89,25 @@ namespace com.jalnotro.diagnostics.actions
             }
 
             // Create overwrites an existing file of the same name; all entries are written
-            // together at CommitUpdate.
+            // together at CommitUpdate, and the file is closed even when that fails.
             ZipFile z = ZipFile.Create(outputFile);
-            z.BeginUpdate();
-            for (int i = 0; i < files.Count; i++)
+            try
             {
-                // convert the filename including paths        
-                String filenameAndPath = "logs" + Path.DirectorySeparatorChar
-                    + files[i].Substring(files[i].LastIndexOf("\\") + 1);
-                Console.WriteLine(filenameAndPath);
-                z.Add(files[i], filenameAndPath);
-            }    
-            z.CommitUpdate();
-            z.Close();
+                z.BeginUpdate();
+                for (int i = 0; i < files.Count; i++)
+                {
+                    // convert the filename including paths        
+                    String filenameAndPath = "logs" + Path.DirectorySeparatorChar
+                        + files[i].Substring(files[i].LastIndexOf("\\") + 1);
+                    Console.WriteLine(filenameAndPath);
+                    z.Add(files[i], filenameAndPath);
+                }    
+                z.CommitUpdate();
+            }
+            finally
+            {
+                z.Close();
+            }
         }
 
     }

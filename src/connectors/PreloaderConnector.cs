@@ -148,9 +148,9 @@ namespace com.jalnotro.diagnostics.connectors
             {
                 if (!File.Exists(deleted_running_file))
                 {
-                    // The handle is never closed, so the recreated file stays open until this
-                    // process exits.
+                    // The handle is closed at once, so the recreated file is not held open.
                     FileStream restore = File.Create(deleted_running_file);
+                    restore.Close();
                 }
             }
 

@@ -64,7 +64,7 @@ namespace com.jalnotro.diagnostics.connectors
 
         /// <summary>
         /// A null folder fails Directory.Exists and falls through to the "doesn't exist" message;
-        /// deletion errors are swallowed and show no message.
+        /// a deletion error shows its message.
         /// </summary>
         private void clearFolder(String folder)
         {
@@ -82,6 +82,7 @@ namespace com.jalnotro.diagnostics.connectors
             }
             catch (Exception e)
             {
+                MessageBox.Show(e.Message);
             }
         }
     }

@@ -149,7 +149,7 @@ namespace com.jalnotro.diagnostics
             {
                 // With "Full reset" ticked the whole imindmap_cache10 folder goes, logs included;
                 // otherwise only its cache subfolder goes.
-                cacheConnector.ClearCache(checkBox2.IsChecked.Value);
+                cacheConnector.ClearCache(checkBoxFullReset.IsChecked.Value);
             }
             catch (Exception exception)
             {

@@ -35,7 +35,7 @@ namespace com.jalnotro.diagnostics.connectors
 
         // located attributes
         private String log_dir;
-        private String log_preferences_dir;
+        private String log_preferences_file;
         private List<String> logFiles;
 
         // state attributes
@@ -99,7 +99,7 @@ namespace com.jalnotro.diagnostics.connectors
         {
             if (File.Exists(install_dir + Path.DirectorySeparatorChar + LOGGER_PREFERENCES_NAME))
             {
-                log_preferences_dir = install_dir + Path.DirectorySeparatorChar + LOGGER_PREFERENCES_NAME;
+                log_preferences_file = install_dir + Path.DirectorySeparatorChar + LOGGER_PREFERENCES_NAME;
             }
             else
             {
@@ -109,14 +109,14 @@ namespace com.jalnotro.diagnostics.connectors
 
         private void LoadLoggerConfig()
         {
-            TextReader iniReader = new StreamReader(log_preferences_dir);
+            TextReader iniReader = new StreamReader(log_preferences_file);
             loadedLoggerConfig = iniReader.ReadToEnd();
             iniReader.Close();
         }
 
         private void SaveLoggerConfig()
         {
-            StreamWriter iniWriter = new StreamWriter(log_preferences_dir, false);
+            StreamWriter iniWriter = new StreamWriter(log_preferences_file, false);
             iniWriter.Write(loadedLoggerConfig);
             iniWriter.Close();
         }

@@ -140,8 +140,8 @@ namespace com.jalnotro.diagnostics.connectors
             // The size is the text up to the next "K"; for "MaxFileSize=512KB" it is "512".
             int sizeEndIdx = loadedLoggerConfig.IndexOf("K", sizeStartIdx + sizeParam.Length);
 
-            int requiredStartIdx2 = sizeStartIdx + sizeParam.Length + 1;
-            String sizeResult = loadedLoggerConfig.Substring(requiredStartIdx2, (sizeEndIdx - requiredStartIdx2));
+            int requiredSizeStartIdx = sizeStartIdx + sizeParam.Length + 1;
+            String sizeResult = loadedLoggerConfig.Substring(requiredSizeStartIdx, (sizeEndIdx - requiredSizeStartIdx));
             try
             {
                 logSize = Int32.Parse(sizeResult);
@@ -178,8 +178,8 @@ namespace com.jalnotro.diagnostics.connectors
             int sizeStartIdx = loadedLoggerConfig.IndexOf(sizeParam);
             int sizeEndIdx = loadedLoggerConfig.IndexOf("K", sizeStartIdx + sizeParam.Length);
 
-            int requiredStartIdx2 = sizeStartIdx + sizeParam.Length + 1;
-            String sizeResult = loadedLoggerConfig.Substring(requiredStartIdx2, (sizeEndIdx - requiredStartIdx2));
+            int requiredSizeStartIdx = sizeStartIdx + sizeParam.Length + 1;
+            String sizeResult = loadedLoggerConfig.Substring(requiredSizeStartIdx, (sizeEndIdx - requiredSizeStartIdx));
 
             String sizeParameter = logSize.ToString();
             // Every exact occurrence of the old size line is replaced, not only the first one.

@@ -74,15 +74,10 @@ namespace com.jalnotro.diagnostics.connectors
                 throw new Exception("Current config file has not been loaded");
             }
 
-            // read up to the next M character
-            int xmx_startIdx = currentStartupIniFileContents.IndexOf("-Xmx");
-            int xmx_endIdx = currentStartupIniFileContents.IndexOf("M", xmx_startIdx + "-Xmx".Length);
-
             // initialMemoryAllowance holds the value last written into the text, so the old token
             // can be found; it moves forward after each store.
             String oldMemAlloc = "-Xmx" + initialMemoryAllowance + "M";
             String newMemAlloc = "-Xmx" + currentMemoryAllowance + "M";
-            int index = currentStartupIniFileContents.IndexOf(oldMemAlloc);
             // Only the exact token is replaced; a file written as "-Xmx1024m" keeps its old value,
             // though the properties report the new one.
             currentStartupIniFileContents = currentStartupIniFileContents.Replace(oldMemAlloc, newMemAlloc);

@@ -1,7 +1,7 @@
 namespace com.jalnotro.diagnostics.connectors
 {
     /// <summary>
-    /// This class has no behaviour yet and is not created anywhere in the code shown.
+    /// This class has no behaviour yet, and nothing creates it.
     /// </summary>
     class SystemConnector
     {
